@@ -1,0 +1,10 @@
+namespace Utility
+{
+    public enum LogType
+    {
+        Unknown,
+        CrashLog,
+        RollingLog,
+        ConsoleLog
+    }
+}

@@ -1,0 +1,10 @@
+namespace Utility
+{
+    public enum Verbosity
+    {
+        Normal,
+        Quiet,
+        Silent,
+        Critical
+    }
+}
