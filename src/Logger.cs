@@ -27,6 +27,9 @@ namespace Logging
 
             _logger = LogManager.GetLogger(name);
             var logger = (log4net.Repository.Hierarchy.Logger)_logger.Logger;
+            // The appenders are also registered with the root below; without this, the named
+            // logger would pass its events on to the root and each entry would be written twice.
+            logger.Additivity = false;
 
             // A fresh level filter is built here and the same instance is attached to every
             // appender, so each output gets the same Debug-or-Info to Fatal range.
@@ -84,7 +87,7 @@ namespace Logging
                         _logLocations.Add(logTypeAndLocation.Item2);
                         break;
                     case LogType.ConsoleLog:
-                        var consoleLayout = new PatternLayout() {ConversionPattern = "[%date] [%-5level] %message"};
+                        var consoleLayout = new PatternLayout() {ConversionPattern = "[%date] [%-5level] %message%newline"};
                         consoleLayout.ActivateOptions();
 
                         var consoleAppender = new ConsoleAppender()
