@@ -12,13 +12,13 @@ namespace Utility
         /// <summary>
         /// Loads an assembly the runtime cannot find from "&lt;simple name&gt;.dll" in any of the folders,
         /// taken relative to the directory of <paramref name="assembly"/>. A second call with the same
-        /// key does not hook the handler again.
+        /// name, used only as a key, does not hook the handler again.
         /// </summary>
-        public static void EnableDynamicLoadingForDlls(Assembly assembly, List<string> folders, string key)
+        public static void EnableDynamicLoadingForDlls(Assembly assembly, List<string> folders, string name)
         {
             lock (EnabledKeys)
             {
-                if (!EnabledKeys.Add(key))
+                if (!EnabledKeys.Add(name))
                 {
                     return;
                 }
