@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using log4net;
 using log4net.Appender;
-using log4net.Config;
 using log4net.Core;
 using log4net.Filter;
 using log4net.Layout;
@@ -27,9 +26,6 @@ namespace Logging
 
             _logger = LogManager.GetLogger(name);
             var logger = (log4net.Repository.Hierarchy.Logger)_logger.Logger;
-            // The appenders are also registered with the root below; without this, the named
-            // logger would pass its events on to the root and each entry would be written twice.
-            logger.Additivity = false;
 
             // A fresh level filter is built here and the same instance is attached to every
             // appender, so each output gets the same Debug-or-Info to Fatal range.
@@ -140,9 +136,9 @@ namespace Logging
                 FilePermissions.GrantEveryoneAccess(logTypeAndLocation.Item2);
             }
 
-            // Registers the appenders with the root configuration, which turns on logging for the
-            // repository.
-            BasicConfigurator.Configure(logger.Appenders.ToArray());
+            // Turns on logging for the repository. The appenders stay off the root, so only this
+            // logger and loggers named under it reach them.
+            logger.Hierarchy.Configured = true;
         }
 
         public void Info(string message)

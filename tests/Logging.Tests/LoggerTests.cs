@@ -142,6 +142,7 @@ namespace Logging.Tests
                 logger.Warning("warning");
                 logger.Error("error", new InvalidOperationException("bad"));
                 logger.Fatal("fatal", new Exception("cause"), new[] {"extra 1", "extra 2"});
+                LogManager.GetLogger(typeof(LoggerTests).Assembly, "other-" + _name).Info("other");
             });
 
             var bodies = new[] {"System.InvalidOperationException: bad", "fatal", "extra 1", "extra 2", "System.Exception: cause"};
@@ -214,7 +215,8 @@ namespace Logging.Tests
             LoggerFactory.CreateLogger(_name, new List<Tuple<LogType, string>> {Tuple.Create(LogType.RollingLog, all)}, false, true);
             LoggerFactory.CreateLogger(_name + "-info", new List<Tuple<LogType, string>> {Tuple.Create(LogType.RollingLog, infoAndAbove)});
 
-            LogManager.GetLogger(typeof(LoggerTests).Assembly, _name + "-other").Debug("debug");
+            LogManager.GetLogger(typeof(LoggerTests).Assembly, _name + ".child").Debug("debug");
+            LogManager.GetLogger(typeof(LoggerTests).Assembly, _name + "-info.child").Debug("debug");
 
             Assert.Equal($"debug{NL}", File.ReadAllText(all));
             Assert.Equal("", File.ReadAllText(infoAndAbove));
