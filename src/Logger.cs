@@ -29,7 +29,7 @@ namespace Logging
 
             // A fresh level filter is built here and the same instance is attached to every
             // appender, so each output gets the same Debug-or-Info to Fatal range.
-            var levelToUseForLogAll = GetLevelFilterForLogAll(logAll);
+            var levelFilter = GetLevelFilterForLogAll(logAll);
             foreach (var logTypeAndLocation in logTypesAndLocations)
             {
                 var logType = logTypeAndLocation.Item1;
@@ -75,7 +75,7 @@ namespace Logging
                                                            LockingModel = new FileAppender.MinimalLock()
                                                        };
 
-                        appender.AddFilter(levelToUseForLogAll);
+                        appender.AddFilter(levelFilter);
                         appender.ActivateOptions();
 
                         logger.AddAppender(appender);
@@ -92,7 +92,7 @@ namespace Logging
                                                   Layout = consoleLayout
                                               };
 
-                        consoleAppender.AddFilter(levelToUseForLogAll);
+                        consoleAppender.AddFilter(levelFilter);
                         // Filters run in order. The range filter accepts matching events, and
                         // DenyAll then drops everything else, because an unmatched event would
                         // otherwise be logged.
@@ -124,7 +124,7 @@ namespace Logging
                                        LockingModel = new FileAppender.MinimalLock()
                                    };
 
-                    appender.AddFilter(levelToUseForLogAll);
+                    appender.AddFilter(levelFilter);
                     appender.ActivateOptions();
 
                     logger.AddAppender(appender);
@@ -181,7 +181,7 @@ namespace Logging
         {
             // The range built here is replaced below. Only LevelMax = Fatal from this base
             // remains.
-            var levelToUseForLogAll = GetLevelFilterForLogAll(false);
+            var levelFilter = GetLevelFilterForLogAll(false);
 
             // Throws when no console log was configured, so call this only on loggers created with
             // a ConsoleLog entry.
@@ -194,22 +194,22 @@ namespace Logging
             switch (verbosity)
             {
                 case Verbosity.Quiet:
-                    levelToUseForLogAll.LevelMin = Level.Warn;
+                    levelFilter.LevelMin = Level.Warn;
                     break;
                 case Verbosity.Silent:
-                    levelToUseForLogAll.LevelMin = Level.Error;
+                    levelFilter.LevelMin = Level.Error;
                     break;
                 case Verbosity.Critical:
-                    levelToUseForLogAll.LevelMin = Level.Fatal;
+                    levelFilter.LevelMin = Level.Fatal;
                     break;
                 case Verbosity.Normal:
                 // Unrecognised verbosity values fall back to Info, the same as Normal.
                 default:
-                    levelToUseForLogAll.LevelMin = Level.Info;
+                    levelFilter.LevelMin = Level.Info;
                     break;
             }
 
-            appender.AddFilter(levelToUseForLogAll);
+            appender.AddFilter(levelFilter);
 
             ((Hierarchy)LogManager.GetRepository()).RaiseConfigurationChanged(EventArgs.Empty);
         }
@@ -223,20 +223,20 @@ namespace Logging
 
         private LevelRangeFilter GetLevelFilterForLogAll(bool logAll)
         {
-            var levelToUseForLogAll = new LevelRangeFilter {AcceptOnMatch = true};
+            var levelFilter = new LevelRangeFilter {AcceptOnMatch = true};
 
             if (logAll)
             {
-                levelToUseForLogAll.LevelMin = Level.Debug;
-                levelToUseForLogAll.LevelMax = Level.Fatal;
+                levelFilter.LevelMin = Level.Debug;
+                levelFilter.LevelMax = Level.Fatal;
             }
             else
             {
-                levelToUseForLogAll.LevelMin = Level.Info;
-                levelToUseForLogAll.LevelMax = Level.Fatal;
+                levelFilter.LevelMin = Level.Info;
+                levelFilter.LevelMax = Level.Fatal;
             }
 
-            return levelToUseForLogAll;
+            return levelFilter;
         }
 
         private ConsoleAppender GetConsoleAppender()
