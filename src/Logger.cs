@@ -218,7 +218,7 @@ namespace Logging
         {
             // Paths are joined with ';', for example "a.log;b.log". With no file logs, this
             // returns an empty string.
-            return string.Join(";", _logLocations.ToArray());
+            return string.Join(";", _logLocations);
         }
 
         private LevelRangeFilter GetLevelFilterForLogAll(bool logAll)
