@@ -1,6 +1,3 @@
-using System.Reflection;
-using System.Resources;
-
 namespace Logging
 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
