@@ -93,9 +93,8 @@ namespace Logging
                                               };
 
                         consoleAppender.AddFilter(levelFilter);
-                        // Filters run in order. The range filter accepts matching events, and
-                        // DenyAll then drops everything else, because an unmatched event would
-                        // otherwise be logged.
+                        // Filters run in order. The range filter accepts events in its range and
+                        // denies the others, so DenyAll after it only drops what nothing decided.
                         consoleAppender.AddFilter(new DenyAllFilter());
                         consoleAppender.ActivateOptions();
 
@@ -188,7 +187,7 @@ namespace Logging
             var appender = GetConsoleAppender();
 
             // The existing filters, including DenyAll, are cleared and only the range filter is
-            // added back. Events outside the range are therefore no longer denied by a filter.
+            // added back. It denies events outside its range by itself.
             appender.ClearFilters();
 
             switch (verbosity)
